@@ -384,6 +384,8 @@ namespace PDUManager
                                     PDUItems.Insert(0 , pdu);
                                     SQLiteHelper _sh = new SQLiteHelper();
                                     _sh.AddDivceInfo(devInfo);
+                                    //新设备也参与自定义操作
+                                    UpDataCustomUI();
                                 }
                                 UpDateUI();
                             }
@@ -712,6 +714,12 @@ namespace PDUManager
                         }
                     }
                 }
+                //告警数为仍打开的告警窗口数
+                foreach ( WndWarning warn in listWarn.Where(w => !w.IsVisible).ToList() )
+                {
+                    listWarn.Remove(warn);
+                }
+                NAlarmNum = listWarn.Count;
             }
             catch ( Exception ex )
             {

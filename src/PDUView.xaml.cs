@@ -638,19 +638,20 @@ namespace PDUManager
             nInterval = int.Parse(ConfigurationManager.AppSettings["REBOOT_INTERVAL"]);
 
             // The stop flag is set before Join so the loop ends on its next pass. The socket is
-            // closed only after the thread has joined.
+            // closed before the join, so a Receive that waits on a silent device returns.
             Dispatcher.ShutdownStarted += (object sender, EventArgs e) =>
             {
                 _stopThread = true;
                 if (thRecv != null)
                 {
-                    thRecv.Join();
-
-                    if (clientDevSock != null)
+                    Socket sock = clientDevSock;
+                    if (sock != null)
                     {
-                        clientDevSock.Close();
-                        clientDevSock.Dispose();
+                        sock.Close();
+                        sock.Dispose();
                     }
+
+                    thRecv.Join();
                     clientDevSock = null;
                     thRecv = null;
                 }

@@ -18,8 +18,14 @@ namespace PDUManager
 			InitializeComponent();
 			// Lets the XAML bindings to WarInfo and WavPath resolve to this window's properties.
 			this.DataContext = this;
-			// This runs before a caller can assign nWavIndex, so it sees the default 0 and picks
-			// door.wav. Changing nWavIndex later does not update WavPath.
+			SetWavPath();
+		}
+
+		/// <summary>
+		/// Picks WavPath from nWavIndex: in the constructor (door.wav) and again each time the caller sets nWavIndex.
+		/// </summary>
+		private void SetWavPath()
+		{
 			if (nWavIndex == 0) 
 			{
 				WavPath = AppDomain.CurrentDomain.BaseDirectory + "audio/door.wav"; 
@@ -38,7 +44,20 @@ namespace PDUManager
 
 		private string wavPath;
 
-		public int nWavIndex;
+		private int wavIndex;
+
+		public int nWavIndex
+		{
+			get
+			{
+				return wavIndex;
+			}
+			set
+			{
+				wavIndex = value;
+				SetWavPath();
+			}
+		}
 		private void btnReturn_Click(object sender, RoutedEventArgs e)
 		{
 			this.Close();
