@@ -381,12 +381,14 @@ namespace PDUManager
                                     pdu.DeviceUser = devInfo.DeviceUser;
                                     pdu.DevicePassWd = devInfo.DevicePassWd;
                                     pdu.SetOnline(true);
-                                    PDUItems.Insert(0 , pdu);
+                                    PDUItems.Add(pdu);
                                     SQLiteHelper _sh = new SQLiteHelper();
                                     _sh.AddDivceInfo(devInfo);
                                     //新设备也参与自定义操作
                                     UpDataCustomUI();
                                 }
+                                //登录后请求设备时间
+                                clientDevSock.Send(Encoding.UTF8.GetBytes("START TIME_getup check='136' END"));
                                 UpDateUI();
                             }
                         ));
@@ -897,6 +899,7 @@ namespace PDUManager
         private void btnSort_Click(object sender , RoutedEventArgs e)
         {
             gridPDU.Children.Clear();
+            InsertFrameForGrid(gridPDU);
            
             List<PDUView> list = new List<PDUView>();
             foreach ( PDUView v in PDUItems )

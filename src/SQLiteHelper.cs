@@ -352,6 +352,7 @@ namespace PDUManager {
                         break;
                     }
                 }
+                result.Close();
             } catch (Exception ex) {
                 ex.ToString();
             } finally {
@@ -389,6 +390,7 @@ namespace PDUManager {
                         break;
                     }
                 }
+                result.Close();
 
                 cmd.Dispose();
 

@@ -214,7 +214,8 @@ namespace PDUManager
             if (Info == null)
             {
                 TimerInfo = new TimerOperateInfo();
-                Unitlist[0].IsChecked = true;
+                if (Unitlist.Count > 0)
+                    Unitlist[0].IsChecked = true;
             }
             else
             {

@@ -52,6 +52,10 @@ namespace PDUManager.Tests
             Assert.Equal(SQLiteErrorCode.Ok, helper.UpDateUserPassWord("admin", oldPwd, newPwd));
             Assert.True(helper.CheckUserPassWord("admin", newPwd) > 0);
             Assert.Equal(-1, helper.CheckUserPassWord("admin", oldPwd));
+            // the reads above must leave PDU.db writable
+            Assert.Equal(1, helper.AddDivceInfo(new DeviceInfo { DeviceID = "1001", DeviceIP = "IP:10.0.0.5",
+                DeviceName = "PDU-A", DeviceType = "PDU8", DeviceUser = "admin", DevicePassWd = "pw" }));
+            Assert.Equal("PDU-A", ReadDevice(helper, "1001")["device"]);
         }
 
         [Fact]
