@@ -388,7 +388,14 @@ namespace PDUManager
                                     UpDataCustomUI();
                                 }
                                 //登录后请求设备时间
-                                clientDevSock.Send(Encoding.UTF8.GetBytes("START TIME_getup check='136' END"));
+                                try
+                                {
+                                    clientDevSock.Send(Encoding.UTF8.GetBytes("START TIME_getup check='136' END"));
+                                }
+                                catch ( Exception ex )
+                                {
+                                    LogHelper.WriteLog("TIME_getup" , ex);
+                                }
                                 UpDateUI();
                             }
                         ));
@@ -420,7 +427,13 @@ namespace PDUManager
                     string strIpAddr = string.Format("IP:{0}" , ipAddr.ToString());
                     string strLog = string.Format("接收到设备连接:[{0}]:[{1}]" , strIpAddr , nPort);
                     LogHelper.loginfo.Info(strLog);
-                    RecogClient(sock , strIpAddr);
+                    //每个连接在自己的线程里等待登录，不登录的连接不挡住其他设备
+                    Socket client = sock;
+                    Thread thRecog = new Thread(() => RecogClient(client , strIpAddr));
+                    thRecog.IsBackground = true;
+                    thRecog.Start();
+                    //已交给登录线程，出错时不在此关闭
+                    sock = null;
                 }
             }
             catch ( Exception ex )

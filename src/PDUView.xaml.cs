@@ -871,7 +871,12 @@ namespace PDUManager
                 }
 
                 // The timers are created only after both lists are filled, so an error above
-                // leaves them unstarted.
+                // leaves them unstarted. The previous ones are stopped first, so each entry fires
+                // once.
+                if (TimerEveryDay != null)
+                    TimerEveryDay.Stop();
+                if (TimerEveryWeek != null)
+                    TimerEveryWeek.Stop();
                 TimerEveryDay = new DispatcherTimer();
                 // Ticks once a minute; entries match on hour and minute only.
                 this.TimerEveryDay.Interval = TimeSpan.FromMilliseconds(60000);
@@ -891,17 +896,31 @@ namespace PDUManager
 
         private void Timer_RealTimeData(object sender, EventArgs e)
         {
-            if (this.clientDevSock != null)
+            try
             {
-                this.clientDevSock.Send(Encoding.UTF8.GetBytes("START PVC_get check='136' END"));
+                if (this.clientDevSock != null)
+                {
+                    this.clientDevSock.Send(Encoding.UTF8.GetBytes("START PVC_get check='136' END"));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.logerror.Info("Timer_RealTimeData", ex);
             }
         }
 
         private void Timer_RealTimeIoState(object sender, EventArgs e)
         {
-            if (this.clientDevSock != null)
+            try
             {
-                this.clientDevSock.Send(Encoding.UTF8.GetBytes("START PDU_getswitch "));
+                if (this.clientDevSock != null)
+                {
+                    this.clientDevSock.Send(Encoding.UTF8.GetBytes("START PDU_getswitch "));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.logerror.Info("Timer_RealTimeIoState", ex);
             }
         }
 
@@ -1040,16 +1059,17 @@ namespace PDUManager
         /// </summary>
         public void SetAllState(int nState)
         {
-            // Rebuilt from scratch on every call.
-            listOpenState.Clear();
+            // Built as a new list on every call and swapped in on the UI thread below, so a click
+            // never reads a half-filled list.
+            ObservableCollection<bool> listState = new ObservableCollection<bool>();
             string strValue = Convert.ToString(nState, 2).PadLeft(nSocketCount, '0');
 
             for (int i = strValue.Length - 1; i >= 0; i--)
             {
                 if (strValue[i].CompareTo('1') == 0)
-                    listOpenState.Add(true);
+                    listState.Add(true);
                 else
-                    listOpenState.Add(false);
+                    listState.Add(false);
             }
 
             // This method is reached from the receive thread, so all control changes go through
@@ -1058,6 +1078,7 @@ namespace PDUManager
             // before, the extra ones disappear.
             Dispatcher.Invoke(new Action(() =>
             {
+                listOpenState = listState;
                 for (int i = 0; i < listPDUSocket.Count; i++)
                 {
                     listPDUSocket[i].Visibility = Visibility.Collapsed;
@@ -1176,6 +1197,14 @@ namespace PDUManager
                     byte[] msg = new byte[1048576];
                     strRecved = String.Empty;
                     int length = clientDevSock.Receive(msg);
+                    if (length == 0)
+                    {
+                        // The device closed the connection: close the socket as after an error and
+                        // wait for the socket of its next login.
+                        clientDevSock.Close();
+                        clientDevSock = null;
+                        continue;
+                    }
                     strRecved = Encoding.Default.GetString(msg, 0, length);
 
                     slogInfo = string.Format("PDU接收到设备[{0}]信息:{1}", clientDevSock.RemoteEndPoint, strRecved);
@@ -1835,7 +1864,12 @@ namespace PDUManager
                 ScreenGrid.Visibility = Visibility.Collapsed;
                 stpCurent.Visibility = Visibility.Visible;
 
-                // Polls measurements every 30 s and outlet state every 20 s while online.
+                // Polls measurements every 30 s and outlet state every 20 s while online. The
+                // timers of an earlier online spell are stopped before new ones start.
+                if (this.TimerRTData != null)
+                    this.TimerRTData.Stop();
+                if (this.TimerRTIO != null)
+                    this.TimerRTIO.Stop();
                 this.TimerRTData = new DispatcherTimer();
                 this.TimerRTData.Interval = TimeSpan.FromMilliseconds(30000);
                 this.TimerRTData.Tick += new EventHandler(Timer_RealTimeData);
@@ -1860,6 +1894,8 @@ namespace PDUManager
                 this.LastBeatHeartTime = DateTime.Now;
 
                 LogHelper.loginfo.Info("开启心跳检测...");
+                if (this.TimerBeatHeart != null)
+                    this.TimerBeatHeart.Stop();
                 TimerBeatHeart = new DispatcherTimer();
                 this.TimerBeatHeart.Interval = TimeSpan.FromMilliseconds(1000);
                 this.TimerBeatHeart.Tick += new EventHandler(BeatHeatTimer);
@@ -1974,6 +2010,9 @@ namespace PDUManager
                 // nTimes counts ticks, and each tick is one open or one close: 4 gives open,
                 // close, open, close. The first command goes out one interval after Start.
                 this.nCountLoopMax = custom.nTimes;
+                // A loop still running is replaced by the new one.
+                if (TimerLoop != null)
+                    TimerLoop.Stop();
                 TimerLoop = new DispatcherTimer();
                 this.TimerLoop.Interval = TimeSpan.FromSeconds(custom.nTimeSpan);
                 this.TimerLoop.Tick += new EventHandler(DoLoopTimer);
@@ -2154,8 +2193,12 @@ namespace PDUManager
             double dWitch = (this.ActualWidth - nSocketCount*30) / nSocketCount/2;
             for (int i = 0; i < nSocketCount; i++)
             {
-                listPDUSocket[i].Visibility =
-                 listSocketName[i].Visibility = Visibility.Visible;
+                // An outlet button is shown only once an iostate frame has given its state.
+                if (i < listOpenState.Count)
+                {
+                    listPDUSocket[i].Visibility =
+                     listSocketName[i].Visibility = Visibility.Visible;
+                }
                 listCurrent[i].Visibility = Visibility.Visible;
                 listCurrent[i].Margin = new Thickness(dWitch, 2, dWitch, 2);
             }

@@ -142,7 +142,9 @@ namespace PDUManager {
             try {
                  rows = _cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                ex.ToString();
+                LogHelper.WriteLog("ExecuteNonQuery", ex);
+                // 出错返回 -1，与更新了 0 行区分
+                rows = -1;
             } finally {
               _cmd.Dispose();
             }
@@ -173,7 +175,8 @@ namespace PDUManager {
             if(readerWrapper != null) {
                 obj = readerWrapper(reader);
             } else {
-                obj = reader;
+                // 无包装时返回仍打开的读取器，由调用方读取并关闭
+                return reader;
             }
 
             reader.Close();
@@ -334,7 +337,7 @@ namespace PDUManager {
         /// </summary>
         /// <param name="sUserName"></param>
         /// <param name="sPasswd"></param>
-        /// <returns>返回值为-1--不存在，否则为用户ID</returns>
+        /// <returns>返回值为-1--不存在，-2--查询出错，否则为用户ID</returns>
         public int  CheckUserPassWord(string sUserName, string sPasswd) {
             Open();
 
@@ -354,7 +357,8 @@ namespace PDUManager {
                 }
                 result.Close();
             } catch (Exception ex) {
-                ex.ToString();
+                LogHelper.WriteLog("CheckUserPassWord", ex);
+                count = -2;
             } finally {
                 cmd.Dispose();
             }

@@ -328,7 +328,8 @@ namespace PDUManager
                     ls.Add(info.SockInfo.SockNo.ToString());
                 }
             }
-            TimerInfo.Socks = string.Join(",", ls.ToArray());
+            //校验通过后才写入，取消时调用方的记录不变
+            string sSocks = string.Join(",", ls.ToArray());
 
             if (ModeIndex == 0)
                 TimerInfo.Mode = "每天";
@@ -356,6 +357,7 @@ namespace PDUManager
                     TimerInfo.Mode = string.Join(",", lss.ToArray());
                 }
             }
+            TimerInfo.Socks = sSocks;
             //定时时间
             TimerInfo.Time = string.Format("{0:D2}:{1:D2}", HourIndex, MinuteIndex);
             TimerInfo.Octype = OpTypeIndex;

@@ -92,7 +92,7 @@ namespace PDUManager
                 if (value != timeMode)
                 {
                     timeMode = value;
-                    RaisePropertyChange("TimeMode");
+                    RaisePropertyChange("Mode");
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace PDUManager
                 if (value != time)
                 {
                     time = value;
-                    RaisePropertyChange("TimeOpen");
+                    RaisePropertyChange("Time");
                 }
             }
         }

@@ -29,6 +29,14 @@ namespace PDUManager.Tests
             Assert.True(File.Exists(helper.GetDataFile()));
             Assert.True(helper.CheckUserPassWord("admin", PublicFunc.MD5Encrypt64("12345")) > 0);
             Assert.Equal(-1, helper.CheckUserPassWord("admin", PublicFunc.MD5Encrypt64("54321")));
+
+            // the reader without a wrapper comes back open, for the caller to read
+            helper.Open();
+            SQLiteDataReader reader = helper.ExecuteReader("select UserName from TUser", null);
+            Assert.True(reader.Read());
+            Assert.Equal("admin", reader.GetString(0));
+            reader.Close();
+            helper.Close();
         }
 
         [Fact]
