@@ -815,7 +815,7 @@ namespace PDUManager
                 gridPDU.Children.Add(PDUItems[i]);
                 PDUItems[i].SetValue(Grid.RowProperty , row);
                 PDUItems[i].SetValue(Grid.ColumnProperty , col++);
-                if ( col == 3 )       //跳行
+                if ( col == nMaxCol )       //跳行
                 {
                     row++;
                     col = 0;

@@ -1194,7 +1194,7 @@ namespace PDUManager
                     // One Receive is handled as one message. The frame is then tested against
                     // every keyword below in turn, so a frame carrying several START blocks
                     // updates each of them.
-                    byte[] msg = new byte[1048576];
+                    byte[] msg = new byte[MainWindow.nMaxRecvLen];
                     strRecved = String.Empty;
                     int length = clientDevSock.Receive(msg);
                     if (length == 0)
