@@ -238,7 +238,6 @@ namespace PDUManager
             this.MaxWidth = SystemParameters.MaximizedPrimaryScreenWidth;
 
             InsertFrameForGrid(gridPDU);
-            PDUItems = new ObservableCollection<PDUView>();
             SQLiteHelper _help = new SQLiteHelper();
             PDUItems = _help.GetAllDeviceInfo();
             UpDateUI();

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using PDUManager;
 
 namespace PDUManager
 {
@@ -1195,7 +1194,6 @@ namespace PDUManager
                     // every keyword below in turn, so a frame carrying several START blocks
                     // updates each of them.
                     byte[] msg = new byte[MainWindow.nMaxRecvLen];
-                    strRecved = String.Empty;
                     int length = clientDevSock.Receive(msg);
                     if (length == 0)
                     {
@@ -1390,12 +1388,6 @@ namespace PDUManager
                         }
                     }
 
-                    nPos = strRecved.IndexOf("START programme1");
-
-                    nPos = strRecved.IndexOf("START programme2");
-
-                    nPos = strRecved.IndexOf("START PVC_setup");
-
                     // PduTime becomes "date time". A missing date or time leaves that part empty.
                     if ((nPos = strRecved.IndexOf("START TIME_setup")) >= 0)
                     {
@@ -1437,8 +1429,6 @@ namespace PDUManager
                         }
                         this.PduTime = string.Format("{0} {1}", sDate, sTime);
                     }
-
-                    nPos = strRecved.IndexOf("START warnning");
                 }
                 catch (Exception ex)
                 {

@@ -701,7 +701,6 @@ namespace PDUManager {
 
             var cmd = Connection.CreateCommand();
             cmd.CommandText = agentSql;
-            nRet = 0;
 
             try {
                 nRet = cmd.ExecuteNonQuery();

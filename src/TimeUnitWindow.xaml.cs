@@ -71,9 +71,9 @@ namespace PDUManager
                     StringBuilder builder = new StringBuilder();
                     foreach(var undit in unitlist)
                     {
-                        builder = builder.Append(undit.SockInfo.SockName + " ");
+                        builder.Append(undit.SockInfo.SockName + " ");
                     }
-                    SelectedText = builder == null ? string.Empty : builder.ToString();
+                    SelectedText = builder.ToString();
                 }
             }
         }
@@ -280,8 +280,8 @@ namespace PDUManager
             List<string> times = new List<string>(TimerInfo.Time.Split(':'));
             if (times.Count == 2)
             {
-                HourIndex = int.Parse(times[0].ToString());
-                MinuteIndex = int.Parse(times[1].ToString());
+                HourIndex = int.Parse(times[0]);
+                MinuteIndex = int.Parse(times[1]);
             }
         }
 

@@ -15,9 +15,9 @@ namespace PDUManager
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            string usrname = this.Account.Text.ToString();
-            string passwd = this.Password.Password.ToString();
-            string passwdv = this.Passwordv.Password.ToString();
+            string usrname = this.Account.Text;
+            string passwd = this.Password.Password;
+            string passwdv = this.Passwordv.Password;
             if(passwd!=passwdv)
             {
                 MessageBox.Show("两次输入密码不一致！");

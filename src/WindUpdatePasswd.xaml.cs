@@ -16,10 +16,10 @@ namespace PDUManager
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            string username = this.Account.Text.ToString();
-            string passwordold = this.Password.Password.ToString();
-            string passwordnew = this.PasswordNew.Password.ToString();
-            string passwordnewver = this.PasswordVer.Password.ToString();
+            string username = this.Account.Text;
+            string passwordold = this.Password.Password;
+            string passwordnew = this.PasswordNew.Password;
+            string passwordnewver = this.PasswordVer.Password;
             if(passwordnew == passwordold)
             {
                 MessageBox.Show("新密码不能和原密码相同!");

@@ -44,13 +44,13 @@ namespace PDUManager
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			// Text that does not parse becomes 0, so the minimum check below rejects it.
-			if (!int.TryParse(txtSpan.Text.ToString(), out nTimeSpan)) nTimeSpan = 0;
+			if (!int.TryParse(txtSpan.Text, out nTimeSpan)) nTimeSpan = 0;
 			if (nTimeSpan<5)
 			{
 				MessageBox.Show("时间间隔不能低于5秒!");
 				return;
 			}
-			if (!int.TryParse(txtTimes.Text.ToString(), out nTimes)) nTimes = 0;
+			if (!int.TryParse(txtTimes.Text, out nTimes)) nTimes = 0;
 			if (nTimes < 1)
 			{
 				MessageBox.Show("执行次数不少于1次!");

@@ -55,13 +55,13 @@ namespace PDUManager
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			// Unparsable text becomes 0 and fails the 12-second minimum.
-			if (!int.TryParse(txtSpan.Text.ToString(), out nTimeSpan)) nTimeSpan = 0;
+			if (!int.TryParse(txtSpan.Text, out nTimeSpan)) nTimeSpan = 0;
 			if (nTimeSpan < 12)
 			{
 				MessageBox.Show("时间间隔不能低于12秒!");
 				return;
 			}
-			if (!int.TryParse(txtTimes.Text.ToString(), out nTimes)) nTimes = 0;
+			if (!int.TryParse(txtTimes.Text, out nTimes)) nTimes = 0;
 			if (nTimes < 1)
 			{
 				MessageBox.Show("执行次数不少于1次!");
