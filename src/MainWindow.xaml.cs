@@ -207,7 +207,7 @@ namespace PDUManager
         public const double nScalePdu = 0.98;
         public const double nSideRatio = 0.94;
         public const int nMaxCol = 3;
-        private ObservableCollection<CustomOper> listTimerOper;
+        private ObservableCollection<CustomOper> listCustomOper;
         //服务器socket
         public static Socket SocketServer;
         //监听线程
@@ -403,7 +403,7 @@ namespace PDUManager
                 }
                 catch ( Exception ex )
                 {
-                    LogHelper.logerror.Error("TheadRecv" , ex);
+                    LogHelper.logerror.Error("RecogClient" , ex);
                     clientDevSock.Close();
                     break;
                 }
@@ -593,7 +593,7 @@ namespace PDUManager
             }
             catch ( Exception ex )
             {
-                LogHelper.WriteLog("btnCustom1" , ex);
+                LogHelper.WriteLog("btnCustom2" , ex);
             }
         }
         private void btnCustom3_Click(object sender , RoutedEventArgs e)
@@ -616,7 +616,7 @@ namespace PDUManager
             }
             catch ( Exception ex )
             {
-                LogHelper.WriteLog("btnCustom1" , ex);
+                LogHelper.WriteLog("btnCustom3" , ex);
             }
         }
         private void btnCustom4_Click(object sender , RoutedEventArgs e)
@@ -639,7 +639,7 @@ namespace PDUManager
             }
             catch ( Exception ex )
             {
-                LogHelper.WriteLog("btnCustom1" , ex);
+                LogHelper.WriteLog("btnCustom4" , ex);
             }
         }
         private void btnCustom5_Click(object sender , RoutedEventArgs e)
@@ -662,7 +662,7 @@ namespace PDUManager
             }
             catch ( Exception ex )
             {
-                LogHelper.WriteLog("btnCustom1" , ex);
+                LogHelper.WriteLog("btnCustom5" , ex);
             }
         }
         private void ClearAlarm_Click(object sender , RoutedEventArgs e)
@@ -741,18 +741,18 @@ namespace PDUManager
             }
         }
         #endregion
-        public ObservableCollection<CustomOper> ListTimerOper
+        public ObservableCollection<CustomOper> ListCustomOper
         {
             get
             {
-                return this.listTimerOper;
+                return this.listCustomOper;
             }
             set
             {
-                if ( value != this.listTimerOper )
+                if ( value != this.listCustomOper )
                 {
-                    this.listTimerOper = value;
-                    this.RaisePropertyChange("ListTimerOper");
+                    this.listCustomOper = value;
+                    this.RaisePropertyChange("ListCustomOper");
                 }
             }
         }
@@ -764,13 +764,13 @@ namespace PDUManager
                 listButtons[i].Visibility = Visibility.Hidden;
             }
             SQLiteHelper _help = new SQLiteHelper();
-            ListTimerOper = _help.GetAllCustomOper();
-            for ( int i = 0 ; i < ListTimerOper.Count ; i++ )
+            ListCustomOper = _help.GetAllCustomOper();
+            for ( int i = 0 ; i < ListCustomOper.Count ; i++ )
             {
                 listButtons[i].Visibility = Visibility.Visible;
-                listButtons[i].Content = listTimerOper[i].Name;
+                listButtons[i].Content = listCustomOper[i].Name;
             }
-            if ( ListTimerOper.Count > 0 )
+            if ( ListCustomOper.Count > 0 )
             {
                 for ( int i = 0 ; i < PDUItems.Count ; i++ )
                 {

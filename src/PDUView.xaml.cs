@@ -1627,13 +1627,13 @@ namespace PDUManager
         }
 
         //开启或关闭所有
-        public void OpenOrCloseAll(bool bOpenClose)
+        public void OpenOrCloseAll(bool bClose)
         {
             try
             {
                 // true sends close with io='255' (all eight outlet bits set); false sends open
                 // with the same mask.
-                if (bOpenClose == true)
+                if (bClose == true)
                 {
                     if (clientDevSock != null && clientDevSock.Connected == true)
                     {
@@ -1794,7 +1794,7 @@ namespace PDUManager
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog("OpenOrCloseOne", ex);
+                LogHelper.WriteLog("OnOffSockets", ex);
             }
         }
 
@@ -1845,10 +1845,10 @@ namespace PDUManager
         }
 
         //离线状态
-        public void SetOnline(bool Isoff)
+        public void SetOnline(bool isOnline)
         {
-            bOnLine = Isoff;
-            if (Isoff == true)
+            bOnLine = isOnline;
+            if (isOnline == true)
             {
                 offlineLabel.Visibility = Visibility.Hidden;
                 ScreenGrid.Visibility = Visibility.Collapsed;
@@ -1973,8 +1973,8 @@ namespace PDUManager
         //定时开关
         private void btnClock_Click(object sender, RoutedEventArgs e)
         {
-            TimerWindow customWindow = new TimerWindow(listSockInfo, this.DeviceID);
-            customWindow.ShowDialog();
+            TimerWindow timerWindow = new TimerWindow(listSockInfo, this.DeviceID);
+            timerWindow.ShowDialog();
             // Reloads the schedules after the dialog closes so edits take effect.
             this.StartTimerOperTask();
         }
@@ -1982,9 +1982,9 @@ namespace PDUManager
         //循环开关
         private void btnClockLoop_Click(object sender, RoutedEventArgs e)
         {
-            WndOnOffLoop custom = new WndOnOffLoop();
-            custom.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            bool? isOK = custom.ShowDialog();
+            WndOnOffLoop wndLoop = new WndOnOffLoop();
+            wndLoop.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            bool? isOK = wndLoop.ShowDialog();
 
             if (isOK == true)
             {
@@ -1992,19 +1992,19 @@ namespace PDUManager
                 // bOpenLoop is set before the timer starts, so the first tick opens. If nCmd is 0
                 // or less, no timer is created.
                 this.bOpenLoop = true;
-                this.nCmdloop = custom.nCmd;
+                this.nCmdloop = wndLoop.nCmd;
                 if (nCmdloop <= 0)
                 {
                     return;
                 }
                 // nTimes counts ticks, and each tick is one open or one close: 4 gives open,
                 // close, open, close. The first command goes out one interval after Start.
-                this.nCountLoopMax = custom.nTimes;
+                this.nCountLoopMax = wndLoop.nTimes;
                 // A loop still running is replaced by the new one.
                 if (TimerLoop != null)
                     TimerLoop.Stop();
                 TimerLoop = new DispatcherTimer();
-                this.TimerLoop.Interval = TimeSpan.FromSeconds(custom.nTimeSpan);
+                this.TimerLoop.Interval = TimeSpan.FromSeconds(wndLoop.nTimeSpan);
                 this.TimerLoop.Tick += new EventHandler(DoLoopTimer);
                 this.TimerLoop.Start();
             }
@@ -2056,28 +2056,28 @@ namespace PDUManager
             }
         }
 
-        //自定义开关
+        //循环重启
         private void btnCustom_Click(object sender, RoutedEventArgs e)
         {
-            WndReboot custom = new WndReboot();
-            custom.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            bool? isOK = custom.ShowDialog();
+            WndReboot wndReboot = new WndReboot();
+            wndReboot.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            bool? isOK = wndReboot.ShowDialog();
             if (isOK == true)
             {
-                if (custom.listCmd.Count <= 0)
+                if (wndReboot.listCmd.Count <= 0)
                 {
                     return;
                 }
                 // Runs off the UI thread so the sleeps below do not freeze the view.
                 thrReboot = new Thread(() =>
                     {
-                        RebootThread(custom.listCmd, custom.nTimes, custom.nTimeSpan);
+                        RebootThread(wndReboot.listCmd, wndReboot.nTimes, wndReboot.nTimeSpan);
                     });
                 thrReboot.Start();
             }
         }
 
-        private void RebootThread(List<int> listCmd, int nMaxCount, int nInterVal)
+        private void RebootThread(List<int> listCmd, int nMaxCount, int nTimeSpan)
         {
             try
             {
@@ -2102,13 +2102,13 @@ namespace PDUManager
                             LogHelper.loginfo.Info(slogInfo);
                         }
                         // nInterval is milliseconds between commands (from REBOOT_INTERVAL).
-                        // nInterVal below is seconds between rounds. Three commands, 100 ms and 10
+                        // nTimeSpan below is seconds between rounds. Three commands, 100 ms and 10
                         // s make one round about 10.3 s.
                         Thread.Sleep(nInterval);
                     }
 
                     Console.WriteLine(string.Format("RebootCircle:{0}/{1}", nCount, nMaxCount));
-                    Thread.Sleep(nInterVal * 1000);
+                    Thread.Sleep(nTimeSpan * 1000);
                 }
             }
             catch (Exception ex)
@@ -2180,7 +2180,7 @@ namespace PDUManager
         {
             // Side margin for each current label. Width 600 with 4 outlets gives (600 - 120) / 4 /
             // 2 = 60.
-            double dWitch = (this.ActualWidth - nSocketCount*30) / nSocketCount/2;
+            double dMargin = (this.ActualWidth - nSocketCount*30) / nSocketCount/2;
             for (int i = 0; i < nSocketCount; i++)
             {
                 // An outlet button is shown only once an iostate frame has given its state.
@@ -2190,7 +2190,7 @@ namespace PDUManager
                      listSocketName[i].Visibility = Visibility.Visible;
                 }
                 listCurrent[i].Visibility = Visibility.Visible;
-                listCurrent[i].Margin = new Thickness(dWitch, 2, dWitch, 2);
+                listCurrent[i].Margin = new Thickness(dMargin, 2, dMargin, 2);
             }
            
         }

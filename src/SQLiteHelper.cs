@@ -108,7 +108,7 @@ namespace PDUManager {
 
         protected void EnsureConnection() {
             if(_conn == null)
-                throw new Exception("SQLiteManager.Connection=null");
+                throw new Exception("SQLiteHelper.Connection=null");
         }
 
         public string GetDataFile() {
@@ -584,7 +584,7 @@ namespace PDUManager {
             try {
                 rowAffect = cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                LogHelper.WriteLog("AddDivceInfo add", ex);
+                LogHelper.WriteLog("UpDateDivceInfo", ex);
             } finally {
                 cmd.Dispose();
             }
@@ -648,7 +648,7 @@ namespace PDUManager {
             try {
                 rowAffect = cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                LogHelper.WriteLog("UpDateSockName", ex);
+                LogHelper.WriteLog("UpDateDeviceName", ex);
             } finally {
                 cmd.Dispose();
             }
@@ -705,7 +705,7 @@ namespace PDUManager {
             try {
                 nRet = cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                LogHelper.WriteLog("AddDivceInfo add", ex);
+                LogHelper.WriteLog("UpDateDivceCustomInfo", ex);
             } finally {
                 cmd.Dispose();
             }
@@ -921,13 +921,13 @@ namespace PDUManager {
             if (result.HasRows) {
                 int index = 1;
                 while (result.Read()) {
-                    CustomOper TimerItem = new CustomOper();
-                    TimerItem.ID = result.GetInt32(0);
-                    TimerItem.No = index++;
-                    TimerItem.Name = result[1].ToString();
-                    TimerItem.Cmd =result.GetInt32(2);
-                    TimerItem.Socks = result[3].ToString();
-                    OperList.Add(TimerItem);
+                    CustomOper CustomItem = new CustomOper();
+                    CustomItem.ID = result.GetInt32(0);
+                    CustomItem.No = index++;
+                    CustomItem.Name = result[1].ToString();
+                    CustomItem.Cmd =result.GetInt32(2);
+                    CustomItem.Socks = result[3].ToString();
+                    OperList.Add(CustomItem);
                 }
             }
             result.Close();

@@ -67,11 +67,11 @@ namespace PDUManager
             {
                 if(sender is UnitInfo)
                 {
-                    var unitlist = Unitlist.Where(j => j.IsChecked);                                      
+                    var checkedUnits = Unitlist.Where(j => j.IsChecked);                                      
                     StringBuilder builder = new StringBuilder();
-                    foreach(var undit in unitlist)
+                    foreach(var unit in checkedUnits)
                     {
-                        builder.Append(undit.SockInfo.SockName + " ");
+                        builder.Append(unit.SockInfo.SockName + " ");
                     }
                     SelectedText = builder.ToString();
                 }

@@ -247,12 +247,12 @@ namespace PDUManager
             }
         }
         /// <summary>
-        /// widow列表传入
+        /// 插口列表，由 PDUView 传入
         /// </summary>
         public ObservableCollection<PDUSockInfo> listSockInfo;
 
         /// <summary>
-        /// 唯一表示选定指定PDU的唯一标识符，对应数据库timer表Socks字段
+        /// 选定PDU的唯一标识符，对应数据库 TimerOper 表 deviceid 字段
         /// </summary>
         public string sPDUDeviceID = "";
         public event PropertyChangedEventHandler PropertyChanged;
