@@ -250,7 +250,7 @@ namespace PDUManager
             //门禁开门|进水|烟雾告警
             tmWarning = new DispatcherTimer();
             tmWarning.Interval = TimeSpan.FromMilliseconds(1000);
-            tmWarning.Tick += new EventHandler(TimerWarnning);
+            tmWarning.Tick += new EventHandler(TimerWarning);
             tmWarning.Start();
             NAlarmNum = 0;
 
@@ -365,7 +365,7 @@ namespace PDUManager
                                         bUpdate = true;
                                         p.SetOnline(true);
                                         SQLiteHelper _sh = new SQLiteHelper();
-                                        _sh.UpDateDivceInfo(devInfo);
+                                        _sh.UpDateDeviceInfo(devInfo);
                                         break;
                                     }
                                 }
@@ -382,7 +382,7 @@ namespace PDUManager
                                     pdu.SetOnline(true);
                                     PDUItems.Add(pdu);
                                     SQLiteHelper _sh = new SQLiteHelper();
-                                    _sh.AddDivceInfo(devInfo);
+                                    _sh.AddDeviceInfo(devInfo);
                                     //新设备也参与自定义操作
                                     UpDataCustomUI();
                                 }
@@ -685,7 +685,7 @@ namespace PDUManager
         #region 门禁开门|烟雾警报|进水警告
         public ObservableCollection<WndWarning> listWarn = new ObservableCollection<WndWarning>();       //list里保存着已开启的窗口
 
-        private void TimerWarnning(object sender , EventArgs e)
+        private void TimerWarning(object sender , EventArgs e)
         {
             string time = DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss");
             string strAlarm = string.Empty;
@@ -737,7 +737,7 @@ namespace PDUManager
             }
             catch ( Exception ex )
             {
-                LogHelper.WriteLog("TimerWarnning" , ex);
+                LogHelper.WriteLog("TimerWarning" , ex);
             }
         }
         #endregion

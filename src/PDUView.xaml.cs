@@ -727,7 +727,7 @@ namespace PDUManager
             this.SetOnline(false);
 
             // Background thread, so it does not keep the process alive on exit.
-            thRecv = new Thread(TheadRecv);
+            thRecv = new Thread(ThreadRecv);
             thRecv.IsBackground = true;
             thRecv.Start();
         }
@@ -1022,7 +1022,7 @@ namespace PDUManager
             }
         }
 
-        private void BeatHeatTimer(object sender, EventArgs e)
+        private void BeatHeartTimer(object sender, EventArgs e)
         {
             // Whole seconds since the last "S" frame. With an interval of 60 and a last beat 61 s
             // ago the view goes offline. It comes back online on the first tick after a newer beat
@@ -1177,7 +1177,7 @@ namespace PDUManager
             }
         }
 
-        public void TheadRecv()
+        public void ThreadRecv()
         {
             while (!_stopThread)
             {
@@ -1434,7 +1434,7 @@ namespace PDUManager
                 {
                     // After any receive or parse error the socket is closed and cleared. The loop
                     // then polls every 50 ms until another socket is assigned to clientDevSock.
-                    LogHelper.logerror.Info("TheadRecv", ex);
+                    LogHelper.logerror.Info("ThreadRecv", ex);
                     clientDevSock.Close();
                     clientDevSock.Dispose();
                     clientDevSock = null;
@@ -1888,7 +1888,7 @@ namespace PDUManager
                     this.TimerBeatHeart.Stop();
                 TimerBeatHeart = new DispatcherTimer();
                 this.TimerBeatHeart.Interval = TimeSpan.FromMilliseconds(1000);
-                this.TimerBeatHeart.Tick += new EventHandler(BeatHeatTimer);
+                this.TimerBeatHeart.Tick += new EventHandler(BeatHeartTimer);
                 this.TimerBeatHeart.Start();
             }
             else

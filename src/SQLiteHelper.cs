@@ -508,7 +508,7 @@ namespace PDUManager {
         /// </summary>
         /// <param name="Info"></param>
         /// <returns></returns>
-        public int AddDivceInfo(DeviceInfo Info) {
+        public int AddDeviceInfo(DeviceInfo Info) {
 
             Open();
 
@@ -532,7 +532,7 @@ namespace PDUManager {
                 nRet= cmd.ExecuteNonQuery();
             } catch (Exception ex) {
 
-                LogHelper.WriteLog("AddDivceInfo add", ex);
+                LogHelper.WriteLog("AddDeviceInfo add", ex);
             } finally {
                cmd.Dispose();
             }
@@ -548,7 +548,7 @@ namespace PDUManager {
         /// </summary>
         /// <param name="Info"></param>
         /// <returns></returns>
-        public int UpDateDivceInfo(DeviceInfo Info) {
+        public int UpDateDeviceInfo(DeviceInfo Info) {
             Open();
 
             string agentSql;
@@ -584,7 +584,7 @@ namespace PDUManager {
             try {
                 rowAffect = cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                LogHelper.WriteLog("UpDateDivceInfo", ex);
+                LogHelper.WriteLog("UpDateDeviceInfo", ex);
             } finally {
                 cmd.Dispose();
             }
@@ -690,7 +690,7 @@ namespace PDUManager {
         /// </summary>
         /// <param name="nId"></param>
         /// <returns></returns>
-        public int UpDateDivceCustomInfo( int nId) {
+        public int UpDateDeviceCustomInfo( int nId) {
 
             Open();
 
@@ -705,7 +705,7 @@ namespace PDUManager {
             try {
                 nRet = cmd.ExecuteNonQuery();
             } catch (Exception ex) {
-                LogHelper.WriteLog("UpDateDivceCustomInfo", ex);
+                LogHelper.WriteLog("UpDateDeviceCustomInfo", ex);
             } finally {
                 cmd.Dispose();
             }

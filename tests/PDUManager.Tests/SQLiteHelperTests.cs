@@ -61,7 +61,7 @@ namespace PDUManager.Tests
             Assert.True(helper.CheckUserPassWord("admin", newPwd) > 0);
             Assert.Equal(-1, helper.CheckUserPassWord("admin", oldPwd));
             // the reads above must leave PDU.db writable
-            Assert.Equal(1, helper.AddDivceInfo(new DeviceInfo { DeviceID = "1001", DeviceIP = "IP:10.0.0.5",
+            Assert.Equal(1, helper.AddDeviceInfo(new DeviceInfo { DeviceID = "1001", DeviceIP = "IP:10.0.0.5",
                 DeviceName = "PDU-A", DeviceType = "PDU8", DeviceUser = "admin", DevicePassWd = "pw" }));
             Assert.Equal("PDU-A", ReadDevice(helper, "1001")["device"]);
         }
@@ -102,8 +102,8 @@ namespace PDUManager.Tests
             SQLiteHelper helper = new SQLiteHelper();
             DeviceInfo info = new DeviceInfo { DeviceID = "1001", DeviceIP = "IP:10.0.0.5", DeviceName = "PDU-A",
                 DeviceType = "PDU8", DeviceUser = "admin", DevicePassWd = "pw" };
-            Assert.Equal(1, helper.AddDivceInfo(info));
-            Assert.Equal(0, helper.AddDivceInfo(info));
+            Assert.Equal(1, helper.AddDeviceInfo(info));
+            Assert.Equal(0, helper.AddDeviceInfo(info));
 
             Dictionary<string, object> row = ReadDevice(helper, "1001");
             Assert.Equal("IP:10.0.0.5", row["ip"]);
@@ -112,12 +112,12 @@ namespace PDUManager.Tests
 
             info.DeviceName = "PDU-B";
             info.DeviceIP = "IP:10.0.0.6";
-            helper.UpDateDivceInfo(info);
+            helper.UpDateDeviceInfo(info);
             Assert.Equal("PDU-B", ReadDevice(helper, "1001")["device"]);
 
             helper.UpDateDeviceName("1001", "机房一", 1);
             info.DeviceName = "PDU-C";
-            helper.UpDateDivceInfo(info);
+            helper.UpDateDeviceInfo(info);
             row = ReadDevice(helper, "1001");
             Assert.Equal("机房一", row["device"]);
             Assert.Equal("IP:10.0.0.6", row["ip"]);
