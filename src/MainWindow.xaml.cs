@@ -213,7 +213,7 @@ namespace PDUManager
         //监听线程
         public Thread ThreadWatch = null;
         //启动标志位
-        public bool bRuning = true;
+        public bool bRunning = true;
         //服务器主定时器
         public DispatcherTimer timer;
         //告警定时器
@@ -268,7 +268,7 @@ namespace PDUManager
             listButtons.Add(this.btnCustom3);
             listButtons.Add(this.btnCustom2);
             listButtons.Add(this.btnCustom1);
-            UpDataCustomUI();
+            UpDateCustomUI();
         }
 
         #region 监听socket连接
@@ -384,7 +384,7 @@ namespace PDUManager
                                     SQLiteHelper _sh = new SQLiteHelper();
                                     _sh.AddDeviceInfo(devInfo);
                                     //新设备也参与自定义操作
-                                    UpDataCustomUI();
+                                    UpDateCustomUI();
                                 }
                                 //登录后请求设备时间
                                 try
@@ -418,7 +418,7 @@ namespace PDUManager
             Socket sock = null;
             try
             {
-                while ( bRuning )
+                while ( bRunning )
                 {
                     sock = SocketServer.Accept();
                     IPAddress ipAddr = ( ( IPEndPoint ) ( sock.RemoteEndPoint ) ).Address;
@@ -536,7 +536,7 @@ namespace PDUManager
 
         private void exit_Click(object sender , RoutedEventArgs e)
         {
-            bRuning = false;
+            bRunning = false;
             Close();
         }
 
@@ -545,7 +545,7 @@ namespace PDUManager
             CustomWindow _cw = new CustomWindow();
             _cw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             _cw.ShowDialog();
-            UpDataCustomUI();
+            UpDateCustomUI();
         }
 
         public ObservableCollection<Button> listButtons;
@@ -756,7 +756,7 @@ namespace PDUManager
                 }
             }
         }
-        public void UpDataCustomUI()
+        public void UpDateCustomUI()
         {
 
             for ( int i = 0 ; i < listButtons.Count ; i++ )
